@@ -497,6 +497,7 @@ namespace KNmGenmgBD
             g_valueA = valueA;
             g_valueB = valueB;
             com = new ServiceWrapper<ServiceReference.IKNmGenmgWCF>(valueA, valueB).Channel;
+            ((ICommunicationObject)com).Faulted += OnChannelFaulted;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
