@@ -12,7 +12,7 @@ namespace AppServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IKNmGenmgWCF
     {
-        const string ProviderName = "dspDatos";
+        const string OwnProviderName = "dspDatos";
         string user;
 
         public static ServiceHost Open(int port)
@@ -55,9 +55,9 @@ namespace AppServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Console.WriteLine("ProgramLogin " + (pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] : null));
             var name = pDataIN != null && pDataIN.Length == 2 ? pDataIN[0] as string : null;
-            var password = pDataIN != null && pDataIN.Length == 2 ? pDataIN[1] as string : null;
+            var password = name != null ? pDataIN[1] as string : null;
+            Console.WriteLine("ProgramLogin " + name);
             if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password))
             {
                 pDataOUT = new object[0];
@@ -93,7 +93,7 @@ namespace AppServer
         public object AS_GetProviderNames()
         {
             Called("AS_GetProviderNames", null);
-            return ProviderName;
+            return OwnProviderName;
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)

@@ -16,14 +16,18 @@ namespace KNmGenmgBD.Tests
     public class StandInServer : IDisposable
     {
         public const int Port = 18931;
-        public static readonly StringWriter Printed = new StringWriter();
+        static readonly StringWriter log = new StringWriter();
+        // The synchronized writer locks on itself, so reading under the same lock never meets a write.
+        static readonly TextWriter writer = TextWriter.Synchronized(log);
         readonly ServiceHost host;
 
         public StandInServer()
         {
-            Console.SetOut(TextWriter.Synchronized(Printed));
+            Console.SetOut(writer);
             host = AppServerService.Open(Port);
         }
+
+        public static string Printed() { lock (writer) return log.ToString(); }
 
         public static KNmGenmg Connect(int port, params object[] login)
         {
@@ -95,7 +99,7 @@ namespace KNmGenmgBD.Tests
                 Assert.Equal(0, errorCount);
                 object parms = null;
                 client.AS_Execute("dspDatos", "DELETE FROM t9", ref parms, ref owner);
-                Assert.Contains("AS_Execute DELETE FROM t9", StandInServer.Printed.ToString());
+                Assert.Contains("AS_Execute DELETE FROM t9", StandInServer.Printed());
             }
         }
 
@@ -122,7 +126,7 @@ namespace KNmGenmgBD.Tests
         {
             using (KNmGenmg client = LoggedIn())
                 client.ActualizarSalidas("PROG7");
-            Assert.Contains("ActualizarSalidas PROG7", StandInServer.Printed.ToString());
+            Assert.Contains("ActualizarSalidas PROG7", StandInServer.Printed());
         }
 
         [Fact]
@@ -148,7 +152,7 @@ namespace KNmGenmgBD.Tests
         {
             using (KNmGenmg client = LoggedIn())
                 client.AsignaEmpresa(new object[] { "EMP2", 5 });
-            Assert.Contains("AsignaEmpresa { EMP2, 5 }", StandInServer.Printed.ToString());
+            Assert.Contains("AsignaEmpresa { EMP2, 5 }", StandInServer.Printed());
         }
 
         [Fact]
