@@ -490,12 +490,13 @@ namespace KNmGenmgBD
         #region IClientThing Members
         /// <summary>
         /// The channel comes from ServiceWrapper built from these two values, which are saved for
-        /// InicializaServer. The previous channel is replaced without being closed.
+        /// InicializaServer. The previous channel is aborted, since it may have lost its connection.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = new ServiceWrapper<ServiceReference.IKNmGenmgWCF>(valueA, valueB).Channel;
             ((ICommunicationObject)com).Faulted += OnChannelFaulted;
         }

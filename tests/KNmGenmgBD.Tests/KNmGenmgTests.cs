@@ -1,6 +1,7 @@
 extern alias server;
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -50,7 +51,12 @@ namespace KNmGenmgBD.Tests
         public void Connect_then_Dispose_closes_the_channel()
         {
             KNmGenmg client = LoggedIn();
+            var first = (ICommunicationObject)typeof(KNmGenmg).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            client.Set_Appserver("localhost", StandInServer.Port.ToString());
+            CommunicationState state = first.State;
+            first.Abort(); // a channel left open keeps the stand-in's host from closing
             client.Dispose();
+            Assert.Equal(CommunicationState.Closed, state);
             var ex = Assert.Throws<COMException>(() => client.BuscarFechaServidor());
             Assert.Contains("ObjectDisposedException", ex.Message);
         }
