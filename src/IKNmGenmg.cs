@@ -12,7 +12,7 @@ namespace KNmGenmgBD
   [Guid("70848016-48A0-48F4-BD72-BF4F202D7FE5")]
   public interface IKNmGenmg
   {
-    #region IClientThing Members
+    #region Conexion
     /// <summary>
     /// Must be called first. Every other member uses the channel it creates.
     /// </summary>

@@ -487,7 +487,7 @@ namespace KNmGenmgBD
 
         #endregion
 
-        #region IClientThing Members
+        #region Conexion
         /// <summary>
         /// The channel comes from ServiceWrapper built from these two values, which are saved for
         /// InicializaServer. The previous channel is aborted, since it may have lost its connection.
