@@ -111,7 +111,7 @@ namespace KNmGenmgBD
             object[] parms = null;
             // A single non-array value is wrapped in a one-element array because the contract
             // takes object[]. For example, 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 parms = (object[])Params;
             else
             {
@@ -302,8 +302,7 @@ namespace KNmGenmgBD
         {
             try
             {
-                DateTime result = com.BuscarFechaServidor();
-                return result;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); } //Fires when the Service throws an exception
             catch (CommunicationException ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message); } //communication problem, the proxy could not communicate with the service
@@ -346,9 +345,7 @@ namespace KNmGenmgBD
             {
                 object[] param = (object[])pDataIN;
 
-                int intRetorna = com.GenerarRMT(param);
-
-                return intRetorna;
+                return com.GenerarRMT(param);
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); } //Fires when the Service throws an exception
             catch (CommunicationException ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message); } //communication problem, the proxy could not communicate with the service
