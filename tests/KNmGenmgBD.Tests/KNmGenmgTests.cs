@@ -43,7 +43,7 @@ namespace KNmGenmgBD.Tests
         public void Dispose() { host.Close(); }
     }
 
-    public class JobTests : IClassFixture<StandInServer>
+    public class KNmGenmgTests : IClassFixture<StandInServer>
     {
         static KNmGenmg LoggedIn() { return StandInServer.Connect(StandInServer.Port, "ana", "clave"); }
 
